@@ -137,7 +137,7 @@ namespace UnityEngine {
 		internal static void Tick(double gameSeconds){
 			clock += gameSeconds;
 			Invocation next;
-			while ((next = calls.Where (c => c.due <= clock).OrderBy (c => c.due).FirstOrDefault ()) != null) {
+			while ((next = calls.Where (c => c.due <= clock + 1e-9).OrderBy (c => c.due).FirstOrDefault ()) != null) {
 				if (next.rate > 0 && !next.target.gameObject.destroyed) {
 					next.due += next.rate;
 				} else {
