@@ -80,7 +80,10 @@ namespace UnityEngine {
 		}
 
 		public void SendMessage(string methodName, object value = null){
-			foreach (var b in GetComponents<MonoBehaviour> ().Where (b => !destroyed)) {
+			if (destroyed) {
+				return;
+			}
+			foreach (var b in GetComponents<MonoBehaviour> ()) {
 				b.Call (methodName, value);
 			}
 		}
