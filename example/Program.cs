@@ -53,7 +53,13 @@ public static class Program {
 			var m = script.GetType ().GetMethod (method, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly);
 			var p = m?.GetParameters ();
 			if (m != null && p.Length == (arg == null ? 0 : 1)) {
-				m.Invoke (script, arg == null ? null : new[]{ Convert.ChangeType (arg, p [0].ParameterType) });
+				object[] args;
+				try {
+					args = arg == null ? null : new[]{ Convert.ChangeType (arg, p [0].ParameterType) };
+				} catch (Exception e) when (e is FormatException || e is OverflowException) {
+					return false;
+				}
+				m.Invoke (script, args);
 				return true;
 			}
 		}

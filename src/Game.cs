@@ -372,7 +372,7 @@ public class Game : MonoBehaviour {
 			LeaderboardCollection.Public,
 			LeaderboardTimeSpan.AllTime, (LeaderboardScoreData data) => {
 				t.text = "" + data.PlayerScore.formattedValue;
-				Util.SaveInfo(Util.StringToInt(""+t.text),mode);
+				Util.SaveInfo(Math.Max(Util.StringToInt(""+t.text), Util.GetInfo(mode)),mode);
 				t.text = "" + Util.GetInfo (mode).ToString() + (mode == "points" ? " m" : string.Empty);
 			});
 	}

@@ -60,9 +60,13 @@ public class JobTests {
 		Assert.Equal (1234, PlayerPrefs.GetInt ("points"));
 		Assert.Equal ("soundOff", Sprite (game.sound));
 		Assert.False (game.AudioSource [0].isPlaying);
-		PlayerPrefs.SetInt ("points", 5);
+		PlayerPrefs.SetInt ("points", 5000);
 		Do ("BackMenu");
-		Assert.Equal ("5 m", Text ("Score"));
+		Assert.Equal ("5000 m", Text ("Score"));
+		// a lower record on the leaderboard leaves the better one kept here
+		PlayerPrefs.SetInt ("Day", 0);
+		Do ("BackMenu");
+		Assert.Equal ("5000 m", Text ("Score"));
 	}
 
 	[Fact]
@@ -225,6 +229,8 @@ public class JobTests {
 		Assert.False (Shown ("uiCredits") || Shown ("Shop"));
 		Do ("ShopSClicked false");
 		Assert.True (Shown ("PlayButton") && Shown ("Shop"));
+		Do ("CreditsClicked maybe");
+		Assert.Contains ("Unknown command: CreditsClicked maybe", output.ToString ());
 	}
 
 	[Fact]
