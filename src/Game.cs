@@ -33,28 +33,28 @@ public class Game : MonoBehaviour {
 	public Text Score;
 	public Text Coin;
 
-	int key;
+	int scoreKey;
 	int _score;
 	public int score
 	{
 		get{
-			return _score ^ key;
+			return _score ^ scoreKey;
 		}
 		set{
-			key = UnityEngine.Random.Range(0, int.MaxValue);
-			_score = value ^ key;
+			scoreKey = UnityEngine.Random.Range(0, int.MaxValue);
+			_score = value ^ scoreKey;
 		}
 	}
-	int keyy;
+	int coinKey;
 	int _coin;
 	public int coin
 	{
 		get{
-			return _coin ^ keyy;
+			return _coin ^ coinKey;
 		}
 		set{
-			keyy = UnityEngine.Random.Range(0, int.MaxValue);
-			_coin = value ^ keyy;
+			coinKey = UnityEngine.Random.Range(0, int.MaxValue);
+			_coin = value ^ coinKey;
 		}
 	}
 
