@@ -131,13 +131,13 @@ public class Game : MonoBehaviour {
 		counter = Util.GetInfo ("Sound");
 		counterEffects = Util.GetInfo ("Effects");
 
-		bool pp = Util.CheckPar (counter);
-			sound.image.overrideSprite = pp ? soundEnabled : soundDisabled;
-			if (pp) {
+		bool isOn = Util.CheckPar (counter);
+			sound.image.overrideSprite = isOn ? soundEnabled : soundDisabled;
+			if (isOn) {
 				audiosource [0].Play ();
 		}
-		pp = Util.CheckPar (counterEffects);
-			effects.image.overrideSprite = pp ? effectsEnabled : effectsDisabled;
+		isOn = Util.CheckPar (counterEffects);
+			effects.image.overrideSprite = isOn ? effectsEnabled : effectsDisabled;
 		if (where.text != string.Empty) {
 			Play ();
 		}
@@ -285,10 +285,10 @@ public class Game : MonoBehaviour {
 	}
 
 	void Change(int c, Button b, int index, string nameSave){
-		bool pp = Util.CheckPar (c);
-		bool qq = Util.CheckPar (index);
-		b.image.overrideSprite = pp ? qq ? soundEnabled : effectsEnabled : qq ? soundDisabled : effectsDisabled;
-		if (pp) {
+		bool isOn = Util.CheckPar (c);
+		bool isSound = Util.CheckPar (index);
+		b.image.overrideSprite = isOn ? isSound ? soundEnabled : effectsEnabled : isSound ? soundDisabled : effectsDisabled;
+		if (isOn) {
 			audiosource [index].Play ();
 		} else {
 			audiosource [index].Stop ();
@@ -314,8 +314,8 @@ public class Game : MonoBehaviour {
 	}
 
 	void ManageIndividual(string whatLocal, int what, string mess, string idWhatRanking, Text t, bool isCoin){
-		int pp =  Util.GetInfo (whatLocal);
-		if (what > pp) {
+		int record =  Util.GetInfo (whatLocal);
+		if (what > record) {
 			GetComponent<LanguageController> ().SendMessage (mess);
 			PointsRankingGooglePlay (what, idWhatRanking);
 			if (isCoin) {
@@ -325,7 +325,7 @@ public class Game : MonoBehaviour {
 			}
 			Util.SaveInfo (what, whatLocal);
 		} else {
-			t.text += pp + (isCoin ? string.Empty : " m");
+			t.text += record + (isCoin ? string.Empty : " m");
 		}
 	}
 
