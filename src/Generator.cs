@@ -69,8 +69,8 @@ public class Generator : MonoBehaviour {
 		}
 	}
 
-	void InstantiateGameObject(GameObject g, bool q = true){
-		lastObjectPrefab = Instantiate (g, desiredPosition, q ? Quaternion.identity : canThunder ? Quaternion.Euler(new Vector3(0,75,0)) : Quaternion.Euler(new Vector3(90,0,0)));
+	void InstantiateGameObject(GameObject g, bool isCube = true){
+		lastObjectPrefab = Instantiate (g, desiredPosition, isCube ? Quaternion.identity : canThunder ? Quaternion.Euler(new Vector3(0,75,0)) : Quaternion.Euler(new Vector3(90,0,0)));
 		lastObjectPrefab.transform.SetParent (transform);
 	}
 
@@ -112,12 +112,12 @@ public class Generator : MonoBehaviour {
 		return Time.timeScale > 1.4f ? (Time.timeScale > 1.7f ? 0 : Util.Random0to1 (0)) : Util.Random0to1 (1);
 	}
 
-	float FindNumber(float[] pp){
+	float FindNumber(float[] taken){
 		for (int i = 0; i < positions.Length; i++) {
 			int j = 0;
 			bool break2 = false;
-			for (; (!break2) && j < pp.Length; j++) {
-				if (positions [i] == pp [j]) {
+			for (; (!break2) && j < taken.Length; j++) {
+				if (positions [i] == taken [j]) {
 					break2 = true;
 				}
 			}
@@ -192,9 +192,9 @@ public class Generator : MonoBehaviour {
 	}
 
 	void DestroyAll(string tag){
-		Object[] cubes = GameObject.FindGameObjectsWithTag (tag);
-		foreach (GameObject cube in cubes) {
-			Object.Destroy (cube);
+		Object[] tagged = GameObject.FindGameObjectsWithTag (tag);
+		foreach (GameObject found in tagged) {
+			Object.Destroy (found);
 		}
 	}
 }
