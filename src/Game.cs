@@ -372,8 +372,8 @@ public class Game : MonoBehaviour {
 			LeaderboardCollection.Public,
 			LeaderboardTimeSpan.AllTime, (LeaderboardScoreData data) => {
 				t.text = "" + data.PlayerScore.formattedValue;
-				Util.SaveInfo(Math.Max(Util.StringToInt(""+t.text), Util.GetInfo(mode)),mode);
-				t.text = "" + Util.GetInfo (mode).ToString() + (mode == "points" ? " m" : string.Empty);
+				Util.SaveInfo(Math.Max(Util.StringToInt(t.text), Util.GetInfo(mode)),mode);
+				t.text = Util.GetInfo (mode) + (mode == "points" ? " m" : string.Empty);
 			});
 	}
 
